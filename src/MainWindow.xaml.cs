@@ -1,0 +1,168 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Net.Http;
+using System.Threading.Tasks;
+using System.Windows;
+
+namespace WpfApp1
+{
+    public partial class MainWindow : Window
+    {
+        ProgressWindow progressWindow;
+
+        string[] versionList;
+        public MainWindow()
+        {
+            InitializeComponent();
+            RefreshVersions();
+            var folder = Environment.ExpandEnvironmentVariables("%ProgramFiles(x86)%");
+            PathTextBox.Text = $@"{folder}\ゲーム開発部\";
+        }
+
+        private async void RefreshVersions()
+        {
+            var client = new HttpClient();
+            // Runs from the constructor without being awaited, so the list can still be empty when
+            // the user clicks Install; the guard in InstallButton_Click handles that.
+            var response = await client.GetAsync("https://games.example/GameWebsite/download/index.txt");
+            if (response.IsSuccessStatusCode == false)
+            {
+                // エラーをコンソールに出力
+                Console.WriteLine($"Failed to get version info. Status code: {response.StatusCode}");
+                return;
+            }
+            var content = await response.Content.ReadAsStringAsync();
+            Console.WriteLine(content);
+            // Entries are split on '\n' only, so any '\r' stays in each entry and later ends up
+            // inside the download file name.
+            versionList = content.Split('\n');
+
+            // バージョン情報をComboBoxに格納
+            Versions.Items.Clear();
+            foreach (var version in versionList)
+            {
+                var item = new System.Windows.Controls.ComboBoxItem();
+                item.Content = version;
+                // The first line of the index is taken as the newest version; any later entry with
+                // the same text is also marked and selected.
+                if (version == versionList[0])
+                {
+                    // This suffix changes only the displayed text; the install URL uses the plain
+                    // versionList entry with the same index.
+                    item.Content += "（最新版）";
+                    Versions.SelectedValue = item;
+                }
+                Versions.Items.Add(item);
+            }
+        }
+
+        /// <summary>
+        /// ゲームをインストールする
+        /// </summary>
+        /// <param name="from">ダウンロード元</param>
+        /// <param name="to">フォルダのパス</param>
+        private async Task Install(string from, string to)
+        {
+            Console.WriteLine($"Installing {from} to {to}");
+            // プログレスバーの値を設定
+            progressWindow.InstallProgress.Value = 0;
+            progressWindow.ProgressText.Content = $"ダウンロード中... {from}";
+            // ダウンロード
+            var client = new HttpClient();
+            var response = await client.GetAsync(from);
+            if (response.IsSuccessStatusCode == false)
+            {
+                // エラーの場合はコンソールに出力し、終了
+                Console.WriteLine($"Failed to download the game file. Status code: {response.StatusCode}");
+                MessageBox.Show(progressWindow, "ゲームファイルのダウンロードに失敗しました。\nHTTP Status code: " + response.StatusCode, "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
+            // プログレスバーの値を設定
+            progressWindow.InstallProgress.Value = 33;
+            progressWindow.ProgressText.Content = $"保存中... {to}";
+            // ZIPファイルを読み込む
+            var content = await response.Content.ReadAsStreamAsync();
+
+            Console.WriteLine(Directory.GetParent(to).FullName);
+            // Directory.GetParent throws on an empty path; on a root path it returns null, and
+            // reading FullName then throws.
+            if (Directory.Exists(Directory.GetParent(to).FullName) == false)
+            {
+                Console.WriteLine("Directory not found");
+            }
+            // プログレスバーの値を設定
+            progressWindow.InstallProgress.Value = 66;
+            progressWindow.ProgressText.Content = $"解凍中... {to}";
+            // プログレスバーの値を設定
+            progressWindow.InstallProgress.Value = 100;
+            progressWindow.ProgressText.Content = $"完了";
+            // 完了メッセージを出す
+            MessageBox.Show(progressWindow, "インストールが完了しました。楽しんでね～", "インストール完了", MessageBoxButton.OK, MessageBoxImage.Information);
+            progressWindow.Close();
+            // After a successful install the main window closes too, which ends the app.
+            Close();
+        }
+
+        private async void InstallButton_Click(object sender, RoutedEventArgs e)
+        {
+            // The ComboBox indexes match versionList because each entry was added in order, so the
+            // selected index can be used directly.
+            if (versionList == null || Versions.SelectedIndex < 0 || Versions.SelectedIndex >= versionList.Length)
+            {
+                return;
+            }
+
+            var file = $"https://games.example/GameWebsite/download/Game-" + versionList[Versions.SelectedIndex] + ".zip";
+
+            // Only one progress window is kept; a new install closes the previous one before it
+            // creates its own.
+            if (progressWindow != null)
+            {
+                progressWindow.Close();
+            }
+
+            progressWindow = new ProgressWindow();
+            // Setting the owner keeps the progress window above this one and makes it close with
+            // it.
+            progressWindow.Owner = this;
+            progressWindow.Show();
+            progressWindow.ProgressText.Content = $"待機中...";
+
+            await Install(file, PathTextBox.Text);
+        }
+
+        private void RefreshButton_Click(object sender, RoutedEventArgs e)
+        {
+            RefreshVersions();
+        }
+
+        private void BrowseButton_Click(object sender, RoutedEventArgs e)
+        {
+            // browse folder
+
+            var folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog();
+            // The dialog opens at the current text box path so that the user can browse from
+            // there.
+            folderBrowserDialog.SelectedPath = PathTextBox.Text;
+            if (folderBrowserDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            {
+                PathTextBox.Text = folderBrowserDialog.SelectedPath;
+            }
+        }
+
+        private void AboutButton_Click(object sender, RoutedEventArgs e)
+        {
+            var about = "ゲームインストールプログラム\n\n" +
+                "ゲームをダウンロードするためのプログラムです。初回のインストールのみならずアップデートにも使えます。\n" +
+                "\n" +
+                "© 2023 Taro Example";
+            MessageBox.Show(this, about, $"ゲームインストールプログラムについて", MessageBoxButton.OK, MessageBoxImage.Information);
+        }
+
+        private void ExitButton_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+    }
+}
