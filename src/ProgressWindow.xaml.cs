@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace WpfApp1
+{
+    public partial class ProgressWindow : Window
+    {
+        public ProgressWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}
