@@ -84,16 +84,31 @@ namespace WpfApp1
             // ZIPファイルを読み込む
             var content = await response.Content.ReadAsStreamAsync();
 
-            Console.WriteLine(Directory.GetParent(to).FullName);
-            // Directory.GetParent throws on an empty path; on a root path it returns null, and
-            // reading FullName then throws.
-            if (Directory.Exists(Directory.GetParent(to).FullName) == false)
+            // Directory.GetParent throws on an empty path; a root path has no parent, so the root
+            // itself is checked.
+            var parent = Directory.GetParent(to)?.FullName ?? to;
+            Console.WriteLine(parent);
+            if (Directory.Exists(parent) == false)
             {
                 Console.WriteLine("Directory not found");
             }
             // プログレスバーの値を設定
             progressWindow.InstallProgress.Value = 66;
             progressWindow.ProgressText.Content = $"解凍中... {to}";
+            // 解凍（アップデートでは既存のファイルを上書き）
+            using (var archive = new ZipArchive(content))
+            {
+                foreach (var entry in archive.Entries)
+                {
+                    var path = Path.Combine(to, entry.FullName);
+                    Directory.CreateDirectory(Path.GetDirectoryName(path));
+                    // フォルダの項目は作るだけ
+                    if (entry.Name != "")
+                    {
+                        entry.ExtractToFile(path, true);
+                    }
+                }
+            }
             // プログレスバーの値を設定
             progressWindow.InstallProgress.Value = 100;
             progressWindow.ProgressText.Content = $"完了";
