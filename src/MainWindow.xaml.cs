@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.IO.Compression;
 using System.Net.Http;
@@ -25,7 +26,7 @@ namespace WpfApp1
             var client = new HttpClient();
             // Runs from the constructor without being awaited, so the list can still be empty when
             // the user clicks Install; the guard in InstallButton_Click handles that.
-            var response = await client.GetAsync("https://games.example/GameWebsite/download/index.txt");
+            var response = await client.GetAsync(ConfigurationManager.AppSettings["DownloadUrl"] + "index.txt");
             if (response.IsSuccessStatusCode == false)
             {
                 // エラーをコンソールに出力
@@ -34,9 +35,7 @@ namespace WpfApp1
             }
             var content = await response.Content.ReadAsStringAsync();
             Console.WriteLine(content);
-            // Entries are split on '\n' only, so any '\r' stays in each entry and later ends up
-            // inside the download file name.
-            versionList = content.Split('\n');
+            versionList = content.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
 
             // バージョン情報をComboBoxに格納
             Versions.Items.Clear();
@@ -128,7 +127,7 @@ namespace WpfApp1
                 return;
             }
 
-            var file = $"https://games.example/GameWebsite/download/Game-" + versionList[Versions.SelectedIndex] + ".zip";
+            var file = ConfigurationManager.AppSettings["DownloadUrl"] + "Game-" + versionList[Versions.SelectedIndex] + ".zip";
 
             // Only one progress window is kept; a new install closes the previous one before it
             // creates its own.
