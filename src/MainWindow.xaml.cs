@@ -26,7 +26,17 @@ namespace WpfApp1
             var client = new HttpClient();
             // Runs from the constructor without being awaited, so the list can still be empty when
             // the user clicks Install; the guard in InstallButton_Click handles that.
-            var response = await client.GetAsync(ConfigurationManager.AppSettings["DownloadUrl"] + "index.txt");
+            HttpResponseMessage response;
+            try
+            {
+                response = await client.GetAsync(ConfigurationManager.AppSettings["DownloadUrl"] + "index.txt");
+            }
+            catch (HttpRequestException ex)
+            {
+                // 通信エラーもコンソールに出力
+                Console.WriteLine($"Failed to get version info. {ex.Message}");
+                return;
+            }
             if (response.IsSuccessStatusCode == false)
             {
                 // エラーをコンソールに出力
@@ -69,7 +79,18 @@ namespace WpfApp1
             progressWindow.ProgressText.Content = $"ダウンロード中... {from}";
             // ダウンロード
             var client = new HttpClient();
-            var response = await client.GetAsync(from);
+            HttpResponseMessage response;
+            try
+            {
+                response = await client.GetAsync(from);
+            }
+            catch (HttpRequestException ex)
+            {
+                // 通信エラーの場合も同じく終了
+                Console.WriteLine($"Failed to download the game file. {ex.Message}");
+                MessageBox.Show(progressWindow, "ゲームファイルのダウンロードに失敗しました。\n" + ex.Message, "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             if (response.IsSuccessStatusCode == false)
             {
                 // エラーの場合はコンソールに出力し、終了
