@@ -11,6 +11,8 @@ namespace WpfApp1
     public partial class MainWindow : Window
     {
         ProgressWindow progressWindow;
+        // 通信は一つのクライアントで行う
+        static readonly HttpClient client = new HttpClient();
 
         string[] versionList;
         public MainWindow()
@@ -23,7 +25,6 @@ namespace WpfApp1
 
         private async void RefreshVersions()
         {
-            var client = new HttpClient();
             // Runs from the constructor without being awaited, so the list can still be empty when
             // the user clicks Install; the guard in InstallButton_Click handles that.
             HttpResponseMessage response;
@@ -78,7 +79,6 @@ namespace WpfApp1
             progressWindow.InstallProgress.Value = 0;
             progressWindow.ProgressText.Content = $"ダウンロード中... {from}";
             // ダウンロード
-            var client = new HttpClient();
             HttpResponseMessage response;
             try
             {
